@@ -35,6 +35,7 @@ namespace Translate
 			RegDay = deepL ? Settings.Default.RegDeepL : Settings.Default.RegGoogle;
 
 			ToolTip = deepL ? Properties.Resources.T_DeepLKey : Properties.Resources.T_GoogleKey;
+			lblDay.Content = Properties.Resources.L_RegDay;
 
 			// An empty or unparsable stored date falls back to today, so the picker always starts
 			// with a date selected.
@@ -48,7 +49,7 @@ namespace Translate
 				regDay.Width = 100;
 			}
 
-			okButton.DataContext = new { Glyph = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Resources/OKcheck.png")) };
+			okButton.DataContext = new { Image = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Resources/OKcheck.png")) };
 
 			apiKey.SelectionStart = apiKey.Text.Length;
 			apiKey.Focus();

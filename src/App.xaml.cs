@@ -142,7 +142,7 @@ namespace Translate
 					MainWindow win = (Current.MainWindow as MainWindow)!;
 					if (text == null)	// ! 言語切替ボタン
 					{
-						win.lang.DataContext = new { Glyph = lang.image };
+						win.lang.DataContext = new { Image = lang.image };
 						win.ToolTip = string.Format(Translate.Properties.Resources.T_Foreign, mnu.name);
 						Settings.Default.LCID = lang.lcid;
 					}

@@ -120,7 +120,7 @@ namespace Translate
             this.ToolTip = string.Format(Properties.Resources.T_Foreign, ci.DisplayName);
             this.lang.DataContext = new
             {
-                ピクチャ = App.vMenuList.Find(n => n.lcid == Setting.Default.LCID)?.image,
+                Image = App.vMenuList.Find(n => n.lcid == Setting.Default.LCID)?.image,
             };
         }
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
@@ -155,19 +155,19 @@ namespace Translate
             if (!DateTime.TryParse(regDate, out _)) return 0;
             if (!int.TryParse(regCount.Substring(HISTORY.Length), out int count)) return 0;
             if (!DateTime.TryParse(regCount.Substring(0, HISTORY.Length), out DateTime repo)) return 0;
-            // Adding a month keeps the day where it can, so the window end stays on the
-            // registration day of the next month.
-            DateTime after1m(DateTime t) => t.AddMonths(1);
             var day = DateTime.Parse(regDate).Day;
             var today = DateTime.Today;
-            var dim = DateTime.DaysInMonth(today.Year, today.Month);
-            // A registration day past the end of this month is clamped, so day 31 becomes 30 in a
+            // A registration day past the end of a month is clamped, so day 31 becomes 30 in a
             // 30-day month and 28 or 29 in February.
-            if (dim < day) day = dim;
-            var regd = new DateTime(today.Year, today.Month, day);
-            // The window runs from regd up to but not including one month later; with regd on the
-            // 15th, a count saved on the 14th is dropped and one saved on the 15th is kept.
-            var until = after1m(regd);
+            DateTime regDayOf(DateTime t) => new DateTime(t.Year, t.Month, Math.Min(day, DateTime.DaysInMonth(t.Year, t.Month)));
+            // The billing month that holds today began a month earlier while today is before this
+            // month's registration day.
+            var regd = regDayOf(today);
+            if (today < regd) regd = regDayOf(today.AddMonths(-1));
+            // The window runs from regd up to but not including the next month's registration day;
+            // with regd on the 15th, a count saved on the 14th is dropped and one saved on the 15th
+            // is kept.
+            var until = regDayOf(regd.AddMonths(1));
             return (regd <= repo && repo < until) ? count : 0;
         }
 

@@ -101,6 +101,8 @@ namespace Translate
 			lang.DataContext = new { Image = App.vMenuList.Find(n => n.lcid == lanLcid)?.image };
 			copy.DataContext = new { Image = this.FindResource("Copy")};
 			font.DataContext = new { Image = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Resources/font.png")) };
+			// The text follows the font and size that SetFontDlg and UpdateFontSize change.
+			text.DataContext = Settings.Default;
 
 			// The voice button stays hidden and disabled unless speech is available and at least
 			// one voice is listed.
