@@ -30,9 +30,9 @@ namespace Translate
 				{
 					Translate.Properties.Settings.Default.FontName = fontName;
 					var font = fontList.DataContext as FontFamilyViewModel;
-					// First throws if no font in the list has this source name, so the saved
-					// FontName must match an entry of FontList.
-					Translate.Properties.Settings.Default.FFamily = font.FontList.First(x=> fontName == x.Source);
+					// A saved FontName that no entry of FontList has, a font not installed here, is
+					// kept as a family of that name.
+					Translate.Properties.Settings.Default.FFamily = font.FontList.FirstOrDefault(x=> fontName == x.Source) ?? new System.Windows.Media.FontFamily(fontName);
 					Translate.Properties.Settings.Default.OnPropertyChanged("FFamily");
 				}
 			};
@@ -74,7 +74,7 @@ namespace Translate
 			var resizeFrameVerticalBorderWidth = SystemParameters.ResizeFrameVerticalBorderWidth;
 			var shadowSize = 2;
 			// Only the top and bottom edges resize this dialog; the sides are left out.
-			if(new Rect(0,0, this.Width,resizeFrameVerticalBorderWidth).Contains(pt))
+			if(new Rect(0,shadowSize, this.Width,resizeFrameVerticalBorderWidth).Contains(pt))
 			{
 				return (IntPtr)Win32API.HTTOP;
 			}

@@ -181,7 +181,7 @@ namespace Translate
 				return (IntPtr)Win32API.HTBOTTOMRIGHT;
 			}
 
-			if(new Rect(0,0,this.Width,resizeFrameVerticalBorderWidth).Contains(pt))
+			if(new Rect(0,shadowSize,this.Width,resizeFrameVerticalBorderWidth).Contains(pt))
 			{
 				return (IntPtr)Win32API.HTTOP;
 			}

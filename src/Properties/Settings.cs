@@ -218,7 +218,7 @@ namespace Translate.Properties
             catch
             {
                 // 起動時初期値のフォントをセット
-                FFamily = FontFamilyViewModel.Fonts.First(x => FontName == x.Source);
+                FFamily = FontFamilyViewModel.Fonts.FirstOrDefault(x => FontName == x.Source) ?? new FontFamily(FontName);
                 return;
             }
 
@@ -267,7 +267,7 @@ namespace Translate.Properties
             }
 
             // フォント表示
-            FFamily = FontFamilyViewModel.Fonts.First(x => FontName == x.Source);
+            FFamily = FontFamilyViewModel.Fonts.FirstOrDefault(x => FontName == x.Source) ?? new FontFamily(FontName);
         }
 
         /// <summary>
