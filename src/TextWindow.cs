@@ -45,7 +45,7 @@ namespace Translate
 		public TextWindow(int lcid, Point pos)
 		{
 			InitializeComponent();
-			Loaded += MainWindow_Loaded;
+			Loaded += TextWindow_Loaded;
 			Title = Translate.Properties.Resources.Title;
 
 			lanLcid = lcid;
@@ -122,7 +122,7 @@ namespace Translate
 			text.FlowDirection = lanInfo.TextInfo.IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
 		}
 
-		private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+		private void TextWindow_Loaded(object sender, RoutedEventArgs e)
 		{
 			_Theme.Setup(null);
 			HwndSource.FromHwnd(Handle).AddHook(new HwndSourceHook(WndProc));
