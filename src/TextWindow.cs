@@ -245,7 +245,7 @@ namespace Translate
 
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
-			var app = System.Windows.Application.Current.MainWindow as MainWindow;
+			var mw = System.Windows.Application.Current.MainWindow as MainWindow;
 			switch(e.Key)
 			{
 				case Key.Escape:
@@ -264,16 +264,16 @@ namespace Translate
 					App.AboutDlg(this.Handle); 
 					break;
 				case Key.K:
-					app.SetAPIKey(this);
+					mw.SetAPIKey(this);
 					break;
 				case Key.Q:
 					Lang_Click(this,new RoutedEventArgs());
 					break;
 				case Key.U:
-					app.UsingData(this);
+					mw.UsingData(this);
 					break;
 				case Key.A:
-					app.ChangeAPI(this);
+					mw.ChangeAPI(this);
 					break;
 				default:
 					base.OnKeyDown(e);
@@ -329,13 +329,13 @@ namespace Translate
 
 		private void SetFont()
 		{
-			var app = System.Windows.Application.Current.MainWindow as MainWindow;
+			var mw = System.Windows.Application.Current.MainWindow as MainWindow;
 			// Clipboard watching is paused while the dialog is open and during the copy, so the
 			// app's own clipboard write is not taken as new text to translate.
-			app.ClipListener = false;
+			mw.ClipListener = false;
 			var dlg = new SetFontDlg { Owner = this, WindowStartupLocation = WindowStartupLocation.CenterOwner };
 			dlg.ShowDialog();
-			app.ClipListener = true;
+			mw.ClipListener = true;
 		}
 
 		private void VTalking()
@@ -353,10 +353,10 @@ namespace Translate
 
 		private void CCopy()
 		{
-			var app = System.Windows.Application.Current.MainWindow as MainWindow;
-			app.ClipListener = false;
+			var mw = System.Windows.Application.Current.MainWindow as MainWindow;
+			mw.ClipListener = false;
 			System.Windows.Clipboard.SetData(DataFormats.UnicodeText, text.Text);
-			app.ClipListener = true;
+			mw.ClipListener = true;
 		}
 
 		private void Lang_Click(object sender, RoutedEventArgs e)
