@@ -77,20 +77,16 @@ namespace Translate
 		// ２ヶ月無料の確認期日
 		private void regDay_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
 		{
-			Control? ctl = sender as Control;
-
 			// Stored as yyyy-MM-dd so DateTime.TryParse in the constructor reads it back; a
 			// cleared picker gives an empty string.
-			RegDay = string.Format("{0:yyyy-MM-dd}", (ctl as DatePicker)!.SelectedDate);
+			RegDay = string.Format("{0:yyyy-MM-dd}", (sender as DatePicker)!.SelectedDate);
 		}
 
 		private void OKButton_Click(object sender, RoutedEventArgs e)
 		{
 			// The trimmed text becomes ApiKey only on OK; closing with the cross leaves ApiKey
 			// unset and DialogResult not true.
-			string key = apiKey.Text.Trim();
-
-			ApiKey = key;
+			ApiKey = apiKey.Text.Trim();
 			DialogResult = true;
 		}
 
