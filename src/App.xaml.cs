@@ -35,11 +35,11 @@ namespace Translate
 			StoreApp = Libs.GetStoreLocal(Environment.GetCommandLineArgs()[0], "STORE_PACKAGE_FAMILY_PLACEHOLDER", out string storePath);
 			WorkPath = AssemblyData.GetFilePath(Assembly.GetExecutingAssembly(), storePath);
 
-			string[] dp = Libs.ArgumentSplit(e.Args, ArgsURL, out string aURL);
+			string[] switches = Libs.ArgumentSplit(e.Args, ArgsURL, out _);
 
 			int lcid = 0;
 			string language = string.Empty;
-			foreach (string m in dp)
+			foreach (string m in switches)
 			{
 				switch (m.ToLower())
 				{
