@@ -17,7 +17,7 @@ namespace Translate
 	/// </summary>
 	public partial class App : Application
 	{
-		public const string _moduleIcon = "pack://application:,,,/Resources/Translate.ico";
+		public const string ModuleIconUri = "pack://application:,,,/Resources/Translate.ico";
 		public const string ArgsURL = "translate-args:";
 		const	string	MxKey = "MELVOLIA.Translate";
 
@@ -73,7 +73,7 @@ namespace Translate
 			ColorTheme.DllHook(false, true);
 
 			if (StoreApp)
-				Libs.CopyModuleIcon(ModuleIcon, _moduleIcon, false);
+				Libs.CopyModuleIcon(ModuleIcon, ModuleIconUri, false);
 
 			foreach (LangData data in vMenuList)
 			{
@@ -214,7 +214,7 @@ namespace Translate
 			VerInfo.Title = "文章ほんやく Version " + VerInfo.VersionStr;
 			VerInfo.VectorUrl = url;
 			VerInfo.Copyright = "Copyright 2022-2026.";
-			VerInfo.IconImage = new BitmapImage(new Uri(_moduleIcon));
+			VerInfo.IconImage = new BitmapImage(new Uri(ModuleIconUri));
 			new AboutDialog(VerInfo).Show3(hwnd, null);
 		}
 	}
