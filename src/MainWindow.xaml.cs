@@ -20,9 +20,9 @@ namespace Translate
 {
     public partial class MainWindow : Window
     {
-        const string TRANSURL1 = "https://translation.googleapis.com/language/translate/v2";
-        const string TRANSURL2 = "https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
-        const string TRANSURL3 = "https://api-free.deepl.com/v2/translate";
+        const string TRANSURL_GOOGLE = "https://translation.googleapis.com/language/translate/v2";
+        const string TRANSURL_SCRIPT = "https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
+        const string TRANSURL_DEEPL = "https://api-free.deepl.com/v2/translate";
 
         private const long maxChar = 500000; // 50万文字
 
@@ -437,7 +437,7 @@ namespace Translate
                                                     { "text", text },
                                                     { "source", "" },
                                                     { "target", tt }};
-                        dynamic dy = DynamicJson.Parse(await CL.GetHtmlData(TRANSURL2, dict, null));
+                        dynamic dy = DynamicJson.Parse(await CL.GetHtmlData(TRANSURL_SCRIPT, dict, null));
                             // On any failure the text starts with "!!ERRor:", which marks the
                             // result as an error rather than a translation.
                             if (dy.code == 200) code = dy.text; else code = "!!ERRor:" + Properties.Resources.E_Translate;
@@ -448,7 +448,7 @@ namespace Translate
                             { "key", apiKey },
                             { "q", text },
                             { "target", type}};
-                        dynamic dy = DynamicJson.Parse(await CL.GetHtmlData(TRANSURL1, dict, null));
+                        dynamic dy = DynamicJson.Parse(await CL.GetHtmlData(TRANSURL_GOOGLE, dict, null));
                         // The result is HTML-decoded so that entities in the returned text show as
                         // plain characters.
                         code = HttpUtility.HtmlDecode(dy.data.translations[0].translatedText);
@@ -479,7 +479,7 @@ namespace Translate
                     { "auth_key", apiKey },
                     { "text", text },
                     { "target_lang", forceTrans }};
-                dynamic dy = DynamicJson.Parse(await CL.GetHtmlData(TRANSURL3, dict, null));
+                dynamic dy = DynamicJson.Parse(await CL.GetHtmlData(TRANSURL_DEEPL, dict, null));
                 code = dy.translations[0].text;
                 // The count grows only after a successful response; a failed request is not
                 // counted.
@@ -496,11 +496,11 @@ namespace Translate
             string code = string.Empty;
             try
             {
-                const string URL1 = "https://translation.googleapis.com/language/translate/v2/detect";
+                const string DETECTURL = "https://translation.googleapis.com/language/translate/v2/detect";
                 var dict = new Dictionary<string, string> {
                             { "key", apiKey },
                             { "q", text }};
-                dynamic dy = DynamicJson.Parse(await CL.GetHtmlData(URL1, dict, null));
+                dynamic dy = DynamicJson.Parse(await CL.GetHtmlData(DETECTURL, dict, null));
                 // Returns the first detected language, or an empty string if the request or
                 // parsing fails.
                 code = dy.data.detections[0][0].language;
