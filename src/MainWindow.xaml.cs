@@ -53,9 +53,9 @@ namespace Translate
             {
                 bool old = _active;
                 _active = value;
-                chang.ToolTip = _active ? Properties.Resources.T_Active : Properties.Resources.T_Stop;
+                activeButton.ToolTip = _active ? Properties.Resources.T_Active : Properties.Resources.T_Stop;
                 string path = _active ? "pack://application:,,,/Resources/Active.ico" : "pack://application:,,,/Resources/Translate.ico";
-                imgPath.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(path));
+                activeImage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(path));
                 // The icon and tooltip are refreshed on every set, but the listener is only added
                 // or removed on a real change, so it is never registered twice.
                 if (old == _active) return;
@@ -231,7 +231,7 @@ namespace Translate
         {
             frame.Background = dark ? new SolidColorBrush(Color.FromRgb(0x25, 0x25, 0x26)) : Brushes.WhiteSmoke;
 
-            this.chang.DataContext = new
+            this.activeButton.DataContext = new
             {
                 枠色 = dark ? Brushes.Gray : Brushes.DarkGray,
                 地色 = dark ? new SolidColorBrush(Color.FromRgb(0x20, 0x20, 0x20)) : Brushes.WhiteSmoke,
