@@ -43,7 +43,7 @@ namespace Translate
 			_Theme.Setup(null);
 			// The hook is added at Loaded because the window handle does not exist before the
 			// window is shown.
-			HwndSource.FromHwnd(Handle).AddHook(new HwndSourceHook(WndProc));
+			HwndSource.FromHwnd(Handle).AddHook(WndProc);
 			
 			fontList.FirstSelect(fontName);
 			fontList.ChangeTheme(_Theme.DarkMode);

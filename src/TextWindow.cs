@@ -21,14 +21,14 @@ namespace Translate
 		/// Maps a regional lcid to the lcid whose voice code is used for speech; lcids not in the
 		/// list keep their own value.
 		/// </summary>
-		private static List<(int lcid, int id)> LangVoice = new List<(int lcid, int id)>(new (int lcid, int id)[]
+		private static List<(int lcid, int id)> LangVoice = new List<(int lcid, int id)>
 		{
 			( 2064  ,   1040 ) ,	//  (italy)	イタリア語（スイス）
 			( 2067  ,	1043 ) ,	//  (Nederlands-Belgi)	オランダ語（ベルギー）
 			( 2072  ,	1048 ) ,	//	(Romana-Moldova)	ルーマニア語（モルドバ） 
 			( 2073  ,	1049 ) ,	//  (Ruslan-Moldova)	ロシア語（モルドバ） 
 			( 2077  ,	1053 ) ,	//  (Svenska-Finland)	スウェーデン語（フィンランド)
-		});
+		};
 
 		private VoiceTalk Voice = null;
 
@@ -125,7 +125,7 @@ namespace Translate
 		private void TextWindow_Loaded(object sender, RoutedEventArgs e)
 		{
 			_Theme.Setup(null);
-			HwndSource.FromHwnd(Handle).AddHook(new HwndSourceHook(WndProc));
+			HwndSource.FromHwnd(Handle).AddHook(WndProc);
 
 			// The short delay lets the window finish showing before translation starts; Convert
 			// then reads the text already set in the TextBlock.
