@@ -472,13 +472,13 @@ namespace Translate
                 var apiKey = Properties.Settings.Default.DeepLKey;
                 // These regional variants are sent in full; any other code is cut to its first two
                 // letters.
-                var NoParams = new[] { "en-gb", "en-us", "pt-pt", "pt-br" };
-                var forceTrans = Array.IndexOf(NoParams, type.ToLower()) < 0 ?
+                var regionalCodes = new[] { "en-gb", "en-us", "pt-pt", "pt-br" };
+                var targetLang = Array.IndexOf(regionalCodes, type.ToLower()) < 0 ?
                     type.Substring(0, 2) : type;
                 var dict = new Dictionary<string, string> {
                     { "auth_key", apiKey },
                     { "text", text },
-                    { "target_lang", forceTrans }};
+                    { "target_lang", targetLang }};
                 dynamic dy = DynamicJson.Parse(await CL.GetHtmlData(TRANSURL_DEEPL, dict, null));
                 code = dy.translations[0].text;
                 // The count grows only after a successful response; a failed request is not
